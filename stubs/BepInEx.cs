@@ -34,13 +34,15 @@ namespace BepInEx.Configuration
 {
     public class ConfigFile(string path)
     {
+        private readonly string[] lines = File.Exists(path) ? File.ReadAllLines(path) : [];
+
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(section, key, defaultValue, (ConfigDescription)null);
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription)
         {
             string current = null, text = null;
-            foreach (var line in File.Exists(path) ? File.ReadAllLines(path) : [])
+            foreach (var line in lines)
                 if (line.Trim().StartsWith("[")) current = line.Trim();
                 else if (current == $"[{section}]" && line.Split('=', 2) is [var name, var value] && name.Trim() == key)
                     text = value.Trim();
