@@ -157,11 +157,10 @@ namespace HumanizedShop
         {
             if (!SemiFunc.IsMasterClientOrSingleplayer() || !SemiFunc.RunIsShop()) return;
 
-            int chance = Plugin.Probability.Value;
             // Random.Range with ints excludes 100, so a chance of 5 frees about 5 in 100 items,
             // 100 frees all and 0 frees none. Otherwise 100 at 0.35 off becomes 65. The result is
             // truncated and never below 1.
-            if (Plugin.FreeEnable.Value && UnityEngine.Random.Range(0, 100) < chance)
+            if (Plugin.FreeEnable.Value && UnityEngine.Random.Range(0, 100) < Plugin.Probability.Value)
                 ___value = 0;
             else
                 ___value = (int)Mathf.Max(1f, ___value * (1f - Plugin.Rebate));
