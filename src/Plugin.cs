@@ -119,8 +119,7 @@ namespace HumanizedShop
                 var screen = TruckScreenText.instance;
                 if (screen != null)
                 {
-                    object typing = TruckScreenTyping?.GetValue(screen);
-                    if (typing is bool b && !b) break;
+                    if (TruckScreenTyping?.GetValue(screen) is bool typing && !typing) break;
                 }
                 waited += 0.5f;
                 yield return new WaitForSeconds(0.5f);
